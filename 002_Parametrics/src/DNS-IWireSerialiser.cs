@@ -1,0 +1,7 @@
+namespace RAW_Protocols.DNS;
+
+public interface IWireSerialiser {
+	IWireSerialiser Read(WireReader reader);
+
+	void Write(WireWriter writer);
+}
