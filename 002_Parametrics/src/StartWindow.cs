@@ -1,6 +1,4 @@
 using Microsoft.Win32;
-using Network.Interfaces;
-using Parametrics.Insert;
 using Parametrics2;
 using System;
 using System.IO;

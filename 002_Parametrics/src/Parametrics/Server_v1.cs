@@ -174,7 +174,7 @@ namespace Parametrics2
                 if (value == _Name)
                     return;
                 _Name = value;
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(Name), _Name), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(Name), _Name), 33343);
                 RaisePropertyChanged(nameof(Name));
             }
         }
@@ -191,7 +191,7 @@ namespace Parametrics2
                     return;
                 _Fbwf = value;
                 RaisePropertyChanged(nameof(Fbwf));
-                NetworkProtocol.Send(new Request(Request.CommandType.UPDATE, Id, "FBWF", _Fbwf), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, "FBWF", _Fbwf), 33343);
             }
         }
         public string Version
@@ -251,7 +251,7 @@ namespace Parametrics2
                     return;
                 _Mode = value;
                 RaisePropertyChanged(nameof(Mode));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(Mode), _Mode.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(Mode), _Mode.ToString()), 33343);
             }
         }
         public bool StartVNC
@@ -274,7 +274,7 @@ namespace Parametrics2
                     return;
                 _KeepWinIpConfig = value;
                 RaisePropertyChanged(nameof(KeepWinIpConfig));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(KeepWinIpConfig), _KeepWinIpConfig.ToString().ToUpper()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(KeepWinIpConfig), _KeepWinIpConfig.ToString().ToUpper()), 33343);
             }
         }
         public string XmlIp
@@ -286,7 +286,7 @@ namespace Parametrics2
                     return;
                 _XmlIp = value;
                 RaisePropertyChanged(nameof(XmlIp));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlIp), _XmlIp), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlIp), _XmlIp), 33343);
             }
         }
         public string XmlMask
@@ -298,7 +298,7 @@ namespace Parametrics2
                     return;
                 _XmlMask = value;
                 RaisePropertyChanged(nameof(XmlMask));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlMask), _XmlMask), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlMask), _XmlMask), 33343);
             }
         }
         public string XmlGateway
@@ -310,7 +310,7 @@ namespace Parametrics2
                     return;
                 _XmlGateway = value;
                 RaisePropertyChanged(nameof(XmlGateway));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlGateway), _XmlGateway), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlGateway), _XmlGateway), 33343);
             }
         }
         public string XmlDns1
@@ -322,7 +322,7 @@ namespace Parametrics2
                     return;
                 _XmlDns1 = value;
                 RaisePropertyChanged(nameof(XmlDns1));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlDns1), _XmlDns1), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlDns1), _XmlDns1), 33343);
             }
         }
         public string XmlDns2
@@ -334,7 +334,7 @@ namespace Parametrics2
                     return;
                 _XmlDns2 = value;
                 RaisePropertyChanged(nameof(XmlDns2));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlDns2), _XmlDns2), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlDns2), _XmlDns2), 33343);
             }
         }
         public bool KeepWinDisplayConfig
@@ -346,7 +346,7 @@ namespace Parametrics2
                     return;
                 _KeepWinDisplayConfig = value;
                 RaisePropertyChanged(nameof(KeepWinDisplayConfig));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(KeepWinDisplayConfig), _KeepWinDisplayConfig.ToString().ToUpper()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(KeepWinDisplayConfig), _KeepWinDisplayConfig.ToString().ToUpper()), 33343);
             }
         }
         public int Outputs
@@ -358,7 +358,7 @@ namespace Parametrics2
                     return;
                 _Outputs = value;
                 RaisePropertyChanged(nameof(Outputs));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(Outputs), _Outputs.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(Outputs), _Outputs.ToString()), 33343);
             }
         }
 
@@ -415,7 +415,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid = value;
                 RaisePropertyChanged(nameof(XmlEdid));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlEdid), _XmlEdid.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid), _XmlEdid.ToString()), 33343);
             }
         }
         public EDID XmlEdid2
@@ -427,7 +427,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid2 = value;
                 RaisePropertyChanged(nameof(XmlEdid2));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlEdid2), _XmlEdid2.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid2), _XmlEdid2.ToString()), 33343);
             }
         }
         public EDID XmlEdid3
@@ -439,7 +439,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid3 = value;
                 RaisePropertyChanged(nameof(XmlEdid3));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlEdid3), _XmlEdid3.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid3), _XmlEdid3.ToString()), 33343);
             }
         }
         public EDID XmlEdid4
@@ -451,7 +451,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid4 = value;
                 RaisePropertyChanged(nameof(XmlEdid4));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlEdid4), _XmlEdid4.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid4), _XmlEdid4.ToString()), 33343);
             }
         }
         public EDID XmlEdid5
@@ -463,7 +463,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid5 = value;
                 RaisePropertyChanged(nameof(XmlEdid5));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlEdid5), _XmlEdid5.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid5), _XmlEdid5.ToString()), 33343);
             }
         }
         public EDID XmlEdid6
@@ -475,7 +475,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid6 = value;
                 RaisePropertyChanged(nameof(XmlEdid6));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlEdid6), _XmlEdid6.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid6), _XmlEdid6.ToString()), 33343);
             }
         }
         public EDID XmlEdid7
@@ -487,7 +487,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid7 = value;
                 RaisePropertyChanged(nameof(XmlEdid7));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlEdid7), _XmlEdid7.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid7), _XmlEdid7.ToString()), 33343);
             }
         }
         public EDID XmlEdid8
@@ -499,7 +499,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid8 = value;
                 RaisePropertyChanged(nameof(XmlEdid8));
-                NetworkProtocol.Send(new Request(Request.CommandType.PUSH, Id, nameof(XmlEdid8), _XmlEdid8.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid8), _XmlEdid8.ToString()), 33343);
             }
         }
         public ObservableCollection<EDID> EmulatedEdids

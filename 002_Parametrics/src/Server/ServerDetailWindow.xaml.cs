@@ -135,7 +135,7 @@ namespace Parametrics2
         private void SaveClick(object sender, RoutedEventArgs e)
         {
             ApplyClick(sender, e);
-            NetworkProtocol.Send(new Request(Request.CommandType.SendCommand, _server.Id, "LOADER", "None"), 33343);
+            NetworkProtocol.Send(new Request(Request.CommandType.START, _server.Id, "LOADER", "None"), 33343);
             Server.Comms.ServersToBeRemoved.Add(_server);
             Server.Comms.TempRemovedServers.Add(_server);
             Close();
@@ -525,12 +525,12 @@ namespace Parametrics2
         private void VncButton_Click(object sender, EventArgs e)
         {
             _server.StartVNC = true;
-            NetworkProtocol.Send(new Request(Request.CommandType.SendCommand, _server.Id, "VNC", "None"), 33343);
+            NetworkProtocol.Send(new Request(Request.CommandType.START, _server.Id, "VNC", "None"), 33343);
         }
 
         private void RebootButton_Click(object sender, EventArgs e)
         {
-            NetworkProtocol.Send(new Request(Request.CommandType.SendCommand, _server.Id, "REBOOT", "None"), 33343);
+            NetworkProtocol.Send(new Request(Request.CommandType.START, _server.Id, "REBOOT", "None"), 33343);
         }
 
         private void KeepDisplayBox_Unchecked(object sender, RoutedEventArgs e)

@@ -11,7 +11,7 @@ namespace Parametrics.EDID {
         public int VActive { get; private set; }
         public double HTotal { get; private set; }
         public double VTotal { get; private set; }
-        public DetailledTimingInformation(int vic, string shortName, string displayAspectRatio, string pixelAspectRatio, decimal pixelClockMHz, decimal hFreq, decimal vFreq, int hActive, int vActive, double hTotal, double vTotal) {
+        public DetailledTimingInformation(int vic, string shortName, string displayAspectRatio, string pixelAspectRatio, decimal pixelClockMHz, decimal vFreq, decimal hFreq, int hActive, int vActive, double hTotal, double vTotal) {
             Vic = vic;
             ShortName = shortName;
             DisplayAspectRatio = displayAspectRatio;

@@ -66,8 +66,8 @@ namespace Parametrics2
 
         public void getClientIPAndMask()
         {
-            NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
-            foreach (NetworkInterface adapter in nics)
+            System.Net.NetworkInformation.NetworkInterface[] nics = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
+            foreach (System.Net.NetworkInformation.NetworkInterface adapter in nics)
             {
                 IPInterfaceProperties ip_properties = adapter.GetIPProperties();
 

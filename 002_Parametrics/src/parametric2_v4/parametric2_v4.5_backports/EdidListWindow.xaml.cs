@@ -85,8 +85,8 @@ namespace Parametrics2
 
             // Sort the results
             _resultDataView.Filter = CustomFilter;
-            _resultDataView.SortDescriptions.Add(new SortDescription("isConnected", ListSortDirection.Descending));
-            _resultDataView.SortDescriptions.Add(new SortDescription("isEmulated", ListSortDirection.Descending));
+            _resultDataView.SortDescriptions.Add(new SortDescription("IsConnected", ListSortDirection.Descending));
+            _resultDataView.SortDescriptions.Add(new SortDescription("IsEmulated", ListSortDirection.Descending));
 
             Closing += (sender, args) => OnClose(sender, args);
         }
@@ -329,7 +329,7 @@ namespace Parametrics2
 
         private void ConnectedEdids_Click(object sender, RoutedEventArgs e)
         {
-            NetworkProtocol.Send(new Request(Request.CommandType.Set, _server.Id, "ConnectedEdids", "None"), 33343);
+            NetworkProtocol.Send(new Request(Request.CommandType.SET, _server.Id, "ConnectedEdids", "None"), 33343);
             ReadConnectedButton.IsEnabled = false;
             connectedEdidsTimer.Start();
         }

@@ -37,7 +37,7 @@ namespace Network
         public const int CLIENT_SEND_PORT = 33343;
         public const int SERVER_LISTEN_PORT = 33343;
         public const int SERVER_SEND_PORT = 33342;
-        public const string BROADCAST_ADDR = "255.255.255.255";
+        public static readonly string BROADCAST_ADDR = Environment.GetEnvironmentVariable("PARAMETRICS_BROADCAST_ADDR") ?? "255.255.255.255";
 
         private Dictionary<Request.CommandType, RequestHandler> eventTable;
         private bool isRunning;

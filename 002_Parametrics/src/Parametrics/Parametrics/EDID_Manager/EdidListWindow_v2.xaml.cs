@@ -138,8 +138,8 @@ namespace Parametrics2
 			}
 
 			_resultDataView.Filter = CustomFilter;
-			_resultDataView.SortDescriptions.Add(new SortDescription("isConnected", ListSortDirection.Descending));
-			_resultDataView.SortDescriptions.Add(new SortDescription("isEmulated", ListSortDirection.Descending));
+			_resultDataView.SortDescriptions.Add(new SortDescription("IsConnected", ListSortDirection.Descending));
+			_resultDataView.SortDescriptions.Add(new SortDescription("IsEmulated", ListSortDirection.Descending));
 		}
 
 		private void ItemContainerGeneratorOnStatusChanged(object sender, EventArgs eventArgs)

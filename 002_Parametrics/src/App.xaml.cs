@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace Parametrics2
+{
+    /// <summary>
+    /// Logique d'interaction pour App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
