@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
-using System.Threading.Tasks;
 using RAW_Protocols.DNS;
 using Xunit;
 
@@ -15,6 +14,13 @@ namespace Tests
             public readonly Queue<(SendOrPostCallback, object)> Posted = new Queue<(SendOrPostCallback, object)>();
 
             public override void Post(SendOrPostCallback d, object state) => Posted.Enqueue((d, state));
+        }
+
+        private static void OnAnotherThread(ThreadStart action)
+        {
+            var thread = new Thread(action);
+            thread.Start();
+            thread.Join();
         }
 
         private static void RunPosted(QueueContext context)
@@ -46,21 +52,21 @@ namespace Tests
             records.CollectionItemChanged += (sender, e) => raised.Add(((TXTRecord)sender).Strings[0] + " " + e.PropertyName);
 
             var txt = new TXTRecord { Name = "Stage._parametrics._tcp.local" };
-            Task.Run(() =>
+            OnAnotherThread(() =>
             {
                 records.Add(txt);
                 txt.Strings = new List<string> { "IPSettings" };
-            }).Wait();
+            });
 
             Assert.Empty(raised);
             RunPosted(context);
             Assert.Equal(new[] { "Add", "IPSettings Strings" }, raised);
 
-            Task.Run(() =>
+            OnAnotherThread(() =>
             {
                 records.Remove(txt);
                 txt.Strings = new List<string> { "Gone" }; // no longer watched
-            }).Wait();
+            });
             RunPosted(context);
             Assert.Equal(new[] { "Add", "IPSettings Strings", "Remove" }, raised);
         }

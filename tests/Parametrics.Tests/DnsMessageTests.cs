@@ -87,6 +87,16 @@ namespace Tests
         }
 
         [Fact]
+        public void MalformedMessagesThrowInsteadOfReadingOnOrLooping()
+        {
+            var header = new byte[] { 0, 0, 0x84, 0, 0, 0, 0, 1, 0, 0, 0, 0 };
+            var loop = header.Concat(new byte[] { 0xC0, 12 }).ToArray(); // a name that points at itself
+            Assert.Throws<System.IO.InvalidDataException>(() => new Message().Read(loop, 0, loop.Length));
+            var cut = header.Concat(new byte[] { 5, (byte)'S', (byte)'t' }).ToArray();
+            Assert.Throws<System.IO.EndOfStreamException>(() => new Message().Read(cut, 0, cut.Length));
+        }
+
+        [Fact]
         public void NamesCompareWithoutCaseSubdomainsAreStrictAndTextStringsShort()
         {
             Assert.True("Stage._parametrics._tcp.local" == (DomainName)"stage._Parametrics._TCP.local.");

@@ -22,6 +22,7 @@ namespace Tests
             Assert.Equal("1080p", edid.DefaultResolutionName);
             Assert.Null(edid.Name);
             Assert.Equal(Hex("1080p60.txt"), edid.ToString());
+            Assert.Equal("", EDID.Parse(Hex("1080p60.txt").Replace("000000FC00", "0000001000")).MonitorName);
         }
 
         [Fact]
