@@ -73,15 +73,14 @@ namespace ParametricsServer
         private string Value(string property)
         {
             int outputs = int.Parse(_properties["Outputs"]);
-            var emulated = Enumerable.Range(0, outputs).Select(i => _properties.TryGetValue(EdidProperty(i), out var text) ? EDID.Parse(text) : null).Where(e => e != null).ToList();
             switch (property)
             {
                 case "EmulatedEdids":
-                    return string.Join(",", emulated);
+                    return string.Join(",", EmulatedEdids(outputs));
                 case "ConnectedEdids":
                     return string.Join(",", _connectedEdids);
                 case "DisplayInfo":
-                    return string.Join("I", emulated.Select(e => e.DefaultResolution).Select(r => $"{r.Item1}A{r.Item2}A{r.Item3}A{(r.Item4 ? "TRUE" : "FALSE")}"));
+                    return string.Join("I", EmulatedEdids(outputs).Select(e => e.DefaultResolution).Select(r => $"{r.Item1}A{r.Item2}A{r.Item3}A{(r.Item4 ? "TRUE" : "FALSE")}"));
                 case "CurrentGenLock":
                     return string.Join("Z", Enumerable.Repeat("False", outputs));
                 case "HDBaseTStatus":
@@ -89,6 +88,11 @@ namespace ParametricsServer
                 default:
                     return _properties.TryGetValue(property, out var value) ? value : null;
             }
+        }
+
+        private IEnumerable<EDID> EmulatedEdids(int outputs)
+        {
+            return Enumerable.Range(0, outputs).Where(i => _properties.ContainsKey(EdidProperty(i))).Select(i => EDID.Parse(_properties[EdidProperty(i)]));
         }
 
         private void OnSet(Request request)

@@ -110,14 +110,18 @@ namespace ParametricsServer
                 }.ToString(Formatting.None);
             var strings = new List<string> { "IPSettings" };
             var chunk = new StringBuilder();
+            int chunkBytes = 0;
             foreach (char c in json)
             {
-                if (Encoding.UTF8.GetByteCount(chunk.ToString() + c) > 255)
+                int bytes = Encoding.UTF8.GetByteCount(new[] { c });
+                if (chunkBytes + bytes > 255)
                 {
                     strings.Add(chunk.ToString());
                     chunk.Clear();
+                    chunkBytes = 0;
                 }
                 chunk.Append(c);
+                chunkBytes += bytes;
             }
             strings.Add(chunk.ToString());
             return strings;
