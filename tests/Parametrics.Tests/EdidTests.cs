@@ -63,9 +63,6 @@ namespace Tests
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "Stage.txt"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "1080p60.txt")));
 
-            Assert.Equal(new[] { "Stage" }, EDID.Database.Select(e => e.Name));
-            Assert.Equal(EDID.Parse(Hex("1080p60.txt")), EDID.Database[0]);
-
             string source = Path.Combine(home, "source");
             Directory.CreateDirectory(source);
             string sxga = Hex("1280x1024p60.txt");
@@ -74,6 +71,8 @@ namespace Tests
             File.WriteAllText(Path.Combine(source, "Broken.txt"), "00FFFFFFFFFFFF00");
 
             EDID.addToDatabase(Path.Combine(source, "Sxga.bin"));
+            Assert.Equal(new[] { "Stage", "Sxga" }, EDID.Database.Select(e => e.Name)); // its first use: the new file is listed once
+            Assert.Equal(EDID.Parse(Hex("1080p60.txt")), EDID.Database[0]);
             EDID.addToDatabase(Path.Combine(source, "Interlaced.txt"));
             Assert.Throws<FormatException>(() => EDID.addToDatabase(Path.Combine(source, "Broken.txt")));
 

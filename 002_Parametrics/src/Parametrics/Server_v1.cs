@@ -162,6 +162,8 @@ namespace Parametrics2
                     {
                         field.SetValue(this, parsedValue);
                         RaisePropertyChanged(property);
+                        if (property == nameof(KeepWinDisplayConfig))
+                            RaisePropertyChanged(nameof(XmlManageDisplay));
                     }));
             }
         }
@@ -346,8 +348,14 @@ namespace Parametrics2
                     return;
                 _KeepWinDisplayConfig = value;
                 RaisePropertyChanged(nameof(KeepWinDisplayConfig));
+                RaisePropertyChanged(nameof(XmlManageDisplay));
                 NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(KeepWinDisplayConfig), _KeepWinDisplayConfig.ToString().ToUpper()), 33343);
             }
+        }
+        public bool XmlManageDisplay
+        {
+            get => !KeepWinDisplayConfig;
+            set => KeepWinDisplayConfig = !value;
         }
         public int Outputs
         {

@@ -150,18 +150,20 @@ namespace Parametrics.EDID {
         /// <summary>Copies an EDID file into the database folder and adds its EDID to the database.</summary>
         public static void addToDatabase(string fileName) {
             EDID edid = ReadFile(fileName);
+            ObservableCollection<EDID> database = Database; // read before the file is written, or its first read would list it too
             string target = Path.Combine(DatabaseFolder, Path.GetFileName(fileName));
             if (!string.Equals(Path.GetFullPath(fileName), Path.GetFullPath(target)))
                 File.Copy(fileName, target, true);
-            Database.Add(edid);
+            database.Add(edid);
         }
 
         /// <summary>Writes an EDID into the database folder, named after its manufacturer, monitor and resolution, and adds it to the database.</summary>
         public static void addToDatabase(EDID edid) {
             string name = $"{edid.ManufacturerName}_{edid.MonitorName}_{edid.DefaultResolutionName}";
             name = string.Concat(name.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+            ObservableCollection<EDID> database = Database;
             File.WriteAllBytes(Path.Combine(DatabaseFolder, name + ".edid"), edid._bytes);
-            Database.Add(new EDID(edid._bytes, name));
+            database.Add(new EDID(edid._bytes, name));
         }
 
         #endregion

@@ -119,7 +119,7 @@ namespace Parametrics2
 
         public void send()
         {
-            NetworkProtocol.Send("GET", "ALL", "SerialNumber Version Model Date Name Mode IsWOInstalled Fbwf CpuUsage DiskUsage MaxBandwidth KeepWinIpConfig KeepWinDisplayConfig XmlIp XmlMask XmlGateway XmlDns1 XmlDns2 XmlEdid XmlEdid2 XmlEdid3 XmlEdid4 XmlEdid5 XmlEdid6 XmlEdid7 XmlEdid8 EmulatedEdids CurrentIp Outputs NumberOfConnectors EmulatedEdids CurrentGenLock CurrentGenLockFreq FanStatus TempStatus PSUStatus MemoryStatus MemoryUsage DiskStatus DisplayInfo HDBaseTStatus", 33343);
+            NetworkProtocol.Send("GET", "ALL", "SerialNumber Version Model Date Name Mode IsWOInstalled Fbwf CpuUsage DiskUsage MaxBandwidth KeepWinIpConfig KeepWinDisplayConfig XmlIp XmlMask XmlGateway XmlDns1 XmlDns2 XmlEdid XmlEdid2 XmlEdid3 XmlEdid4 XmlEdid5 XmlEdid6 XmlEdid7 XmlEdid8 EmulatedEdids CurrentIp Outputs NumberOfConnectors ConnectedEdids CurrentGenLock CurrentGenLockFreq FanStatus TempStatus PSUStatus MemoryStatus MemoryUsage DiskStatus DisplayInfo HDBaseTStatus", 33343);
         }
 
         public void pollServers()

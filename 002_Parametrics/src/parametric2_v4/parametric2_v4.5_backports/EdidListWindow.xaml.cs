@@ -290,8 +290,8 @@ namespace Parametrics2
                     edid.Name.ToUpper().Contains(filter.ToUpper()) == true ||
                     edid.ManufacturerName.ToUpper().Contains(filter.ToUpper()) == true ||
                     edid.MonitorName.ToUpper().Contains(filter.ToUpper()) == true ||
-                    (edid.DefaultResolution.Item1.ToString() + "x" + edid.DefaultResolution.Item2.ToString() + (edid.DefaultResolution.Item4 ? "i" : "p") + edid.DefaultResolution.Item3.ToString()).Contains(filter.ToUpper()) == true ||
-                    edid.DefaultResolutionName.Contains(filter.ToUpper()) == true)
+                    (edid.DefaultResolution.Item1.ToString() + "x" + edid.DefaultResolution.Item2.ToString() + (edid.DefaultResolution.Item4 ? "i" : "p") + edid.DefaultResolution.Item3.ToString()).ToUpper().Contains(filter.ToUpper()) == true ||
+                    edid.DefaultResolutionName.ToUpper().Contains(filter.ToUpper()) == true)
                 { /* nothing to remove */ }
                 else
                 {

@@ -235,8 +235,8 @@ namespace Parametrics2
 				if (edid.Name != null && !edid.Name.ToUpper().Contains(s.ToUpper()) && 
 					!edid.ManufacturerName.ToUpper().Contains(s.ToUpper()) && 
 					!edid.MonitorName.ToUpper().Contains(s.ToUpper()) && 
-					!(edid.DefaultResolution.Item1.ToString() + "x" + edid.DefaultResolution.Item2.ToString() + (edid.DefaultResolution.Item4 ? "i" : "p") + edid.DefaultResolution.Item3.ToString()).Contains(s.ToUpper()) &&
-					!edid.DefaultResolutionName.Contains(s.ToUpper())) enabled = false;
+					!(edid.DefaultResolution.Item1.ToString() + "x" + edid.DefaultResolution.Item2.ToString() + (edid.DefaultResolution.Item4 ? "i" : "p") + edid.DefaultResolution.Item3.ToString()).ToUpper().Contains(s.ToUpper()) &&
+					!edid.DefaultResolutionName.ToUpper().Contains(s.ToUpper())) enabled = false;
 			}
 
 			return enabled;
