@@ -153,7 +153,7 @@ namespace Parametrics2
         }
 		private void Close_Click(object sender, RoutedEventArgs e)
 		{
-			Close();
+			StopSharing();
 		}
 
 		private void Minimize_Click(object sender, RoutedEventArgs e)
@@ -212,8 +212,15 @@ namespace Parametrics2
 			byte[] data = System.Text.Encoding.UTF8.GetBytes(command);
 			byte[] size = BitConverter.GetBytes(data.Length);
 
-			stream.Write(size, 0, size.Length);
-			stream.Write(data, 0, data.Length);
+			try
+			{
+				stream.Write(size, 0, size.Length);
+				stream.Write(data, 0, data.Length);
+			}
+			catch (IOException)
+			{
+				StopSharing();
+			}
 		}
 		private void SendMouseCommand(string action, Point pos)
 		{
@@ -226,8 +233,15 @@ namespace Parametrics2
 			byte[] data = System.Text.Encoding.UTF8.GetBytes(command);
 			byte[] size = BitConverter.GetBytes(data.Length);
 
-			stream.Write(size, 0, size.Length);
-			stream.Write(data, 0, data.Length);
+			try
+			{
+				stream.Write(size, 0, size.Length);
+				stream.Write(data, 0, data.Length);
+			}
+			catch (IOException)
+			{
+				StopSharing();
+			}
 		}
 
 		private void Window_KeyDown(object sender, KeyEventArgs e)
@@ -248,8 +262,15 @@ namespace Parametrics2
 			byte[] data = System.Text.Encoding.UTF8.GetBytes(command);
 			byte[] size = BitConverter.GetBytes(data.Length);
 
-			stream.Write(size, 0, size.Length);
-			stream.Write(data, 0, data.Length);
+			try
+			{
+				stream.Write(size, 0, size.Length);
+				stream.Write(data, 0, data.Length);
+			}
+			catch (IOException)
+			{
+				StopSharing();
+			}
 		}
 
 	}

@@ -43,6 +43,18 @@ namespace Tests
             Assert.Equal("1080i", interlaced.DefaultResolutionName);
         }
 
+        [Fact]
+        public void EveryCeaTimingAgreesWithItsClockAndTotals()
+        {
+            foreach (var t in CEA_DetailledTimingInformations.InformationList)
+            {
+                Assert.True(t.HActive < t.HTotal && t.VActive < t.VTotal, $"VIC {t.Vic}: more active pixels or lines than its totals");
+                double lineRate = (double)t.PixelClockMHz * 1000 / t.HTotal, refresh = (double)t.HFreq * 1000 / t.VTotal;
+                Assert.True(Math.Abs(lineRate - (double)t.HFreq) < 0.005 * (double)t.HFreq, $"VIC {t.Vic}: {t.HFreq} kHz, its clock over its total gives {lineRate}");
+                Assert.True(Math.Abs(refresh - (double)t.VFreq) < 0.005 * (double)t.VFreq, $"VIC {t.Vic}: {t.VFreq} Hz, its line rate over its total gives {refresh}");
+            }
+        }
+
         [Theory]
         [InlineData("00FFFFFFFFFFFF00ZZ")] // not hex
         [InlineData("00FFFFFFFFFFFF00424D")] // fewer than 128 bytes
@@ -86,6 +98,12 @@ namespace Tests
             EDID.addToDatabase(EDID.Parse(Hex("1080i60.txt")));
             Assert.Equal("PRM_PARAM 1080I_1080i", EDID.Database.Last().Name);
             Assert.True(File.Exists(Path.Combine(folder, "PRM_PARAM 1080I_1080i.edid")));
+            // another EDID of the same names (its serial number differs) gets a file of its own
+            string other = Hex("1080i60.txt").Substring(0, 24) + "12345678" + Hex("1080i60.txt").Substring(32);
+            EDID.addToDatabase(EDID.Parse(other));
+            Assert.Equal("PRM_PARAM 1080I_1080i_2", EDID.Database.Last().Name);
+            Assert.Equal(Hex("1080i60.txt"), BitConverter.ToString(File.ReadAllBytes(Path.Combine(folder, "PRM_PARAM 1080I_1080i.edid"))).Replace("-", ""));
+            Assert.Equal(other, BitConverter.ToString(File.ReadAllBytes(Path.Combine(folder, "PRM_PARAM 1080I_1080i_2.edid"))).Replace("-", ""));
         }
     }
 }

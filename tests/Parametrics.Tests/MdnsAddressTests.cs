@@ -85,6 +85,40 @@ namespace Tests
         }
 
         [Fact]
+        public void TextOfAnAddressGivenByItsIpParsesBackToItsAddressAndPort()
+        {
+            using (var address = new MDNSAddress(Service, DnsType.SRV) { Value = "192.0.2.9:5004" })
+            using (var parsed = MDNSAddress.Parse(address.ToString()))
+            {
+                Assert.Equal(IPAddress.Parse("192.0.2.9"), parsed.IPAddress);
+                Assert.Equal((ushort)5004, parsed.Port);
+            }
+        }
+
+        [Fact]
+        public void PointersOfInstancesThatShareAServiceNameAreCachedOnceEach()
+        {
+            const string shared = "_shared._tcp.local";
+            using (var watcher = new MDNSAddress("_tcp.local", DnsType.PTR))
+            {
+                MDNSAddress.AuthorityRecords.Add(new PTRRecord { Name = shared, DomainName = "A." + shared });
+                MDNSAddress.AuthorityRecords.Add(new PTRRecord { Name = shared, DomainName = "B." + shared }); // A is announced again
+                MDNSAddress.AuthorityRecords.Add(new PTRRecord { Name = shared, DomainName = "C." + shared }); // A and B again
+                WaitFor(() => watcher.AvailableRecords.OfType<PTRRecord>().Count(r => r.Name == shared) == 3, "the three pointers");
+            }
+            using (var later = new MDNSAddress("_tcp.local", DnsType.PTR))
+                Assert.Equal(3, later.AvailableRecords.OfType<PTRRecord>().Count(r => r.Name == shared));
+        }
+
+        [Fact]
+        public void LocalNameFirstSetWhileRecordsArePublishedGetsAnAddressRecord()
+        {
+            Publish("Named", 5004);
+            MDNSAddress.LocalDNSName = "tests-host.local";
+            Assert.Contains(MDNSAddress.AuthorityRecords, r => r is AddressRecord && r.CanonicalName == "tests-host.local");
+        }
+
+        [Fact]
         public void NetworkInterfaceSplitsOctetsAndItsApplyReachesTheServerOfThatName()
         {
             var settings = JObject.Parse("{\"name\":\"Ethernet 2\",\"ip\":[\"192.0.2.7\"],\"mask\":[\"255.255.255.0\"],\"gateway\":[\"192.0.2.1\"],\"dns\":[\"192.0.2.53\",\"192.0.2.54\"],\"OperationalStatus\":\"Up\"}");

@@ -423,7 +423,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid = value;
                 RaisePropertyChanged(nameof(XmlEdid));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid), _XmlEdid.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid), _XmlEdid?.ToString()), 33343);
             }
         }
         public EDID XmlEdid2
@@ -435,7 +435,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid2 = value;
                 RaisePropertyChanged(nameof(XmlEdid2));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid2), _XmlEdid2.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid2), _XmlEdid2?.ToString()), 33343);
             }
         }
         public EDID XmlEdid3
@@ -447,7 +447,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid3 = value;
                 RaisePropertyChanged(nameof(XmlEdid3));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid3), _XmlEdid3.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid3), _XmlEdid3?.ToString()), 33343);
             }
         }
         public EDID XmlEdid4
@@ -459,7 +459,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid4 = value;
                 RaisePropertyChanged(nameof(XmlEdid4));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid4), _XmlEdid4.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid4), _XmlEdid4?.ToString()), 33343);
             }
         }
         public EDID XmlEdid5
@@ -471,7 +471,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid5 = value;
                 RaisePropertyChanged(nameof(XmlEdid5));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid5), _XmlEdid5.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid5), _XmlEdid5?.ToString()), 33343);
             }
         }
         public EDID XmlEdid6
@@ -483,7 +483,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid6 = value;
                 RaisePropertyChanged(nameof(XmlEdid6));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid6), _XmlEdid6.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid6), _XmlEdid6?.ToString()), 33343);
             }
         }
         public EDID XmlEdid7
@@ -495,7 +495,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid7 = value;
                 RaisePropertyChanged(nameof(XmlEdid7));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid7), _XmlEdid7.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid7), _XmlEdid7?.ToString()), 33343);
             }
         }
         public EDID XmlEdid8
@@ -507,7 +507,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid8 = value;
                 RaisePropertyChanged(nameof(XmlEdid8));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid8), _XmlEdid8.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid8), _XmlEdid8?.ToString()), 33343);
             }
         }
         public ObservableCollection<EDID> EmulatedEdids

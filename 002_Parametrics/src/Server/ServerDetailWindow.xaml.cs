@@ -112,6 +112,7 @@ namespace Parametrics2
 
             ResCollectionChanged();
             GenLockChanged();
+            HDBaseTStatus_CollectionChanged(null, null);
 
             server.DisplayInfo.CollectionChanged += displayInfoEventHandler;
             server.CurrentGenLock.CollectionChanged += GenLockEventHandler;
@@ -136,7 +137,7 @@ namespace Parametrics2
         {
             ApplyClick(sender, e);
             NetworkProtocol.Send(new Request(Request.CommandType.START, _server.Id, "LOADER", "None"), 33343);
-            Server.Comms.ServersToBeRemoved.Add(_server);
+            lock (Server.Comms.ServersToBeRemoved) Server.Comms.ServersToBeRemoved.Add(_server);
             Server.Comms.TempRemovedServers.Add(_server);
             Close();
         }

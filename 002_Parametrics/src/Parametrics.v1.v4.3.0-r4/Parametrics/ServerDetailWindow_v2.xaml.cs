@@ -53,6 +53,7 @@ namespace Parametrics2
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             DisplayScreenShot = false;
+            _server.PropertyChanged -= Server_PropertyChanged;
             _server.Disconnect();
         }
 

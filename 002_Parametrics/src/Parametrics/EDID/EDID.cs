@@ -152,15 +152,20 @@ namespace Parametrics.EDID {
             EDID edid = ReadFile(fileName);
             ObservableCollection<EDID> database = Database; // read before the file is written, or its first read would list it too
             string target = Path.Combine(DatabaseFolder, Path.GetFileName(fileName));
+            if (File.Exists(target)) // the file it replaces, or itself: its entry leaves the database
+                database.Remove(database.FirstOrDefault(e => e.Name == edid.Name));
             if (!string.Equals(Path.GetFullPath(fileName), Path.GetFullPath(target)))
                 File.Copy(fileName, target, true);
             database.Add(edid);
         }
 
-        /// <summary>Writes an EDID into the database folder, named after its manufacturer, monitor and resolution, and adds it to the database.</summary>
+        /// <summary>Writes an EDID into the database folder, named after its manufacturer, monitor and resolution (then _2, _3 and on, for another EDID of the same names), and adds it to the database.</summary>
         public static void addToDatabase(EDID edid) {
-            string name = $"{edid.ManufacturerName}_{edid.MonitorName}_{edid.DefaultResolutionName}";
-            name = string.Concat(name.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+            string baseName = $"{edid.ManufacturerName}_{edid.MonitorName}_{edid.DefaultResolutionName}";
+            baseName = string.Concat(baseName.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+            string name = baseName;
+            for (int i = 2; File.Exists(Path.Combine(DatabaseFolder, name + ".edid")); i++)
+                name = $"{baseName}_{i}";
             ObservableCollection<EDID> database = Database;
             File.WriteAllBytes(Path.Combine(DatabaseFolder, name + ".edid"), edid._bytes);
             database.Add(new EDID(edid._bytes, name));

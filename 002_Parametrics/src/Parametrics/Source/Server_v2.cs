@@ -166,7 +166,7 @@ namespace Parametrics2
           if (newValue is SRVRecord srvRecord)
           {
             if (Server.Servers.FirstOrDefault(s => s.Id == srvRecord.Name) == null)
-              Server.Servers.Add(new Server_v2(srvRecord));
+              lock (Server.Servers) Server.Servers.Add(new Server_v2(srvRecord));
           }
           else if (newValue is TXTRecord txtRecord && txtRecord.Strings[0] == "IPSettings" && Server.Servers.FirstOrDefault(s => s.Id == newValue.Name) is Server_v2 server) {
               server.update(txtRecord);
@@ -178,7 +178,7 @@ namespace Parametrics2
           if (oldValue is SRVRecord srvRecord && Server.Servers.FirstOrDefault(s => s is Server_v2 x && x.Id == srvRecord.Name.ToString()) is Server_v2 server)
           {
             server.IsAlive = false;
-            Server.Servers.Remove(server);
+            lock (Server.Servers) Server.Servers.Remove(server);
           }
         }
     }
@@ -428,6 +428,7 @@ namespace Parametrics2
           var NIEnum = networkInterfaces.GetEnumerator();
           while (_client?.Connected != true && NIEnum.MoveNext())
           {
+            _client?.Dispose();
             _client = new TcpClient();
             _client.ReceiveTimeout = 5000;
             string ip = string.Join(".", NIEnum.Current.IpAddress);

@@ -44,6 +44,7 @@ namespace Parametrics2
             {
                 object reg = rk.GetValue("InstallPath");
                 if (reg != null) woPath = reg.ToString();
+                rk.Dispose();
             }
 
             rk = Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Dataton\\WATCHOUT 5");
@@ -51,6 +52,7 @@ namespace Parametrics2
             {
                 object reg = rk.GetValue("InstallPath");
                 if (reg != null) woPath = reg.ToString();
+                rk.Dispose();
             }
 
             rk = Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Dataton\\WATCHOUT 6");
@@ -58,6 +60,7 @@ namespace Parametrics2
             {
                 object reg = rk.GetValue("InstallPath");
                 if (reg != null) woPath = reg.ToString();
+                rk.Dispose();
             }
         }
 
@@ -142,13 +145,14 @@ namespace Parametrics2
 
         private void RemoveServers()
         {
+            lock (Servers)
             foreach (Server svr in Servers)
             {
                 if(svr is Server_v1 server_v1)
                 {
                     if (!(server_v1.lastSeenTime.ElapsedMilliseconds < 2000))
                     {
-                        ServersToBeRemoved.Add(server_v1);
+                        lock (ServersToBeRemoved) ServersToBeRemoved.Add(server_v1);
                     }
                 }
             }
@@ -157,7 +161,7 @@ namespace Parametrics2
             {
                 if (!(TempRemovedServers[i].lastSeenTime.ElapsedMilliseconds < 2000))
                 {
-                    TempRemovedServers.Remove(TempRemovedServers[i]);
+                    TempRemovedServers.RemoveAt(i--);
                 }
             }
 
@@ -165,13 +169,17 @@ namespace Parametrics2
             {
                 dispatcher.BeginInvoke(new Action(() =>
                 {
-                    var toBeRemoved = ServersToBeRemoved.ToList();
+                    List<Server_v1> toBeRemoved;
+                    lock (ServersToBeRemoved)
+                    {
+                        toBeRemoved = ServersToBeRemoved.ToList();
+                        ServersToBeRemoved.Clear();
+                    }
                     foreach (var svr in toBeRemoved)
                     {
                         svr.Window?.Close();
-                        Servers.Remove(svr);
+                        lock (Servers) Servers.Remove(svr);
                     }
-                    ServersToBeRemoved.Clear();
                 }));
             }
         }
@@ -194,7 +202,7 @@ namespace Parametrics2
                         Id = request.Id,
                     };
                     svr.lastSeenTime.Start();
-                    Servers.Add(svr);
+                    lock (Servers) Servers.Add(svr);
                 }));
             }
             else
@@ -237,7 +245,7 @@ namespace Parametrics2
 
                 var startinfo = new ProcessStartInfo();
                 startinfo.FileName = woPath + "VNC\\vncviewer.exe";
-                startinfo.Arguments = "-config " + vncConfigFile;
+                startinfo.Arguments = "-config \"" + vncConfigFile + "\"";
                 try
                 {
                     var vnc_process = Process.Start(startinfo);

@@ -76,9 +76,9 @@ namespace RAW_Protocols.MDNS
         private void ParseValue()
         {
             oldIPAddress = IPAddress;
+            var oldPort = Port;
             _ipAddresses.Clear();
             _usedRecords.Clear();
-            var oldPort = Port;
             _port = null;
             if (!string.IsNullOrEmpty(_value))
             {
@@ -110,6 +110,7 @@ namespace RAW_Protocols.MDNS
 
         private void ParseDomainName(DomainName domainName , ushort? port = null)
         {
+            lock (_RecordsCache)
             foreach (var record in _RecordsCache.Where(s =>
             {
                 return s.Name == domainName;
@@ -132,7 +133,7 @@ namespace RAW_Protocols.MDNS
 
         private void CheckIfIPHasChanged()
         {
-            if (oldIPAddress == null && _ipAddresses.Count > 0 || (oldIPAddress!=null && _ipAddresses.Where(t=>t.Item1 == oldIPAddress).FirstOrDefault() == null))
+            if (oldIPAddress == null && _ipAddresses.Count > 0 || (oldIPAddress!=null && _ipAddresses.Where(t=>t.Item1.Equals(oldIPAddress)).FirstOrDefault() == null))
             {
                 oldIPAddress = IPAddress;
                 RaisePropertyChanged(nameof(IPAddress));
@@ -178,6 +179,7 @@ namespace RAW_Protocols.MDNS
             {
                 foreach (string oldItem in e.OldItems)
                 {
+                    lock (_RecordsCache)
                     foreach (var record in _RecordsCache.Where(record => record.Name.ToString() == oldItem + "." + DomainName?.ToString()).ToArray())
                         _RecordsCache.Remove(record);
                 }
@@ -213,7 +215,7 @@ namespace RAW_Protocols.MDNS
             string ipAddressesString = "";
             //PTR part
             int index = addresseString.LastIndexOf(".local");
-            index = addresseString.IndexOf(" ", index);
+            index = addresseString.IndexOf(" ", Math.Max(index, 0));
             if (index > -1)
             {
                 ipAddressesString = addresseString.Substring(index + 1);
@@ -280,7 +282,7 @@ namespace RAW_Protocols.MDNS
                 if (value != _localDNSName)
                 {
                     // clean old value
-                    foreach (var record in AuthorityRecords.Where(record => record.CanonicalName.ToLower() == LocalDNSName!.ToLower() && (record is ARecord || record is AAAARecord)).ToArray())
+                    foreach (var record in AuthorityRecords.Where(record => record.CanonicalName.ToLower() == LocalDNSName?.ToLower() && (record is ARecord || record is AAAARecord)).ToArray())
                         AuthorityRecords.Remove(record);
                     _localDNSName = value;
                     UpdateLocalARecords();
@@ -448,16 +450,16 @@ namespace RAW_Protocols.MDNS
                         List<ResourceRecord> toDeleteRecords = new List<ResourceRecord>();
                         foreach (var oldRecord in _RecordsCache.ToList().Where(s => s.CanonicalName == record.CanonicalName && s.Type == record.Type))
                         {
+                            // a pointer to another instance of the same name is not this record
+                            if ((record is PTRRecord recordPTR && oldRecord is PTRRecord oldPTRRecord && recordPTR.DomainName != oldPTRRecord.DomainName))
+                                continue;
                             //delete old record if duration is over
                             if (record.CreationTime + record.TTL <= DateTime.Now)
                             {
                                 toDeleteRecords.Add(oldRecord);
                                 continue;
                             }
-                            if ((record is PTRRecord recordPTR && oldRecord is PTRRecord oldPTRRecord && recordPTR.DomainName != oldPTRRecord.DomainName))
-                                recordIsNew = false;
-                            else
-                                recordIsNew = true;
+                            recordIsNew = true;
 
                             bool UpdateRecordNeeded = false;
 
@@ -583,6 +585,7 @@ namespace RAW_Protocols.MDNS
                 }
             }
             // check outdated records
+            lock (_RecordsCache)
             foreach (var record in _RecordsCache.ToList())
                 if (record.CreationTime + record.TTL < DateTime.Now)
                     DeleteRecord(record);

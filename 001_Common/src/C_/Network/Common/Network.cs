@@ -114,6 +114,7 @@ namespace Network
         {
             isRunning = false;
             thread.IsBackground = true;
+            listener?.Close();
         }
 
         private List<Request> ParseMessage(string message)
@@ -133,6 +134,7 @@ namespace Network
                     case "SET": command = Request.CommandType.SET; break;
                     case "START": command = Request.CommandType.START; break;
                     case "STOP": command = Request.CommandType.STOP; break;
+                    default: return requests;
                 }
                 string id = tokens[1];
                 string[] array = tokens.Skip(2).ToArray();
@@ -140,7 +142,7 @@ namespace Network
                 {
                     foreach (var parameter in array)
                     {
-                        var split = parameter.Split(new char[] { '=' });
+                        var split = parameter.Split(new char[] { '=' }, 2);
                         if (split.Length == 1)
                             requests.Add(new Request(command, id, split[0], "None"));
                         else if (split.Length == 2)
@@ -296,13 +298,16 @@ namespace Network
         {
             lock (_logLock)
             {
+                string processName;
+                using (var process = Process.GetCurrentProcess())
+                    processName = process.ProcessName;
                 try
                 {
                     string LogFilePath = @"D:\" +
-                        Process.GetCurrentProcess().ProcessName + ".log";
+                        processName + ".log";
                     var lines = new List<string>();
                     lines.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " +
-                        Process.GetCurrentProcess().ProcessName + " " + message);
+                        processName + " " + message);
                     File.AppendAllLines(LogFilePath, lines);
                 }
                 catch
@@ -310,10 +315,10 @@ namespace Network
                     try
                     {
                         string LogFilePath = @"W:\" +
-                            Process.GetCurrentProcess().ProcessName + ".log";
+                            processName + ".log";
                         var lines = new List<string>();
                         lines.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " +
-                            Process.GetCurrentProcess().ProcessName + " " + message);
+                            processName + " " + message);
                         File.AppendAllLines(LogFilePath, lines);
                     }
                     catch

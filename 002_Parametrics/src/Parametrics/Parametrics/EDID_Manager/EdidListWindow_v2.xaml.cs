@@ -188,6 +188,7 @@ namespace Parametrics2
 					LocalEDID le = (LocalEDID)sel;
 					if (le.IsInDatabase) continue;
 					Parametrics.EDID.EDID.addToDatabase(le.EDID);
+					le.IsInDatabase = true;
 				}
 				EDIDListView_Filter_Apply();
 			}
@@ -212,6 +213,10 @@ namespace Parametrics2
 				try
 				{
 					Parametrics.EDID.EDID.addToDatabase(dlg.FileName);
+					var edid = Parametrics.EDID.EDID.Database.Last();
+					var listEdid = _EDIDList.FirstOrDefault(l => l.IsInDatabase && l.EDID.Name == edid.Name);
+					if (listEdid != null) listEdid.EDID = edid;
+					else _EDIDList.Add(new LocalEDID { EDID = edid, IsInDatabase = true });
 				}
 				catch (Exception ex)
 				{
