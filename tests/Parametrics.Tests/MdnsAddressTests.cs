@@ -137,7 +137,11 @@ namespace Tests
             {
                 Publish("Applied", 5003);
                 networkInterface.Apply("255.255.0.0", "192.0.2.8", "null", "null", "null");
-                Assert.True(requests.TryTake(out var request, 20000), "no request arrived");
+                // this process's own TXT can come back first in an announcement or answer: only the request counts
+                ResourceRecord request;
+                do
+                    Assert.True(requests.TryTake(out request, 20000), "no request arrived");
+                while (!(request is TXTRecord text && text.Strings.FirstOrDefault() == "ChangeIPSettingsRequest"));
                 Assert.Equal("applied." + Service, request.CanonicalName);
                 Assert.Equal(new[] { "ChangeIPSettingsRequest", "name=Ethernet 2", "192.0.2.8", "255.255.0.0", "null", "null", "null" }, ((TXTRecord)request).Strings);
             }
