@@ -80,7 +80,7 @@ namespace Network
                         var requests = ParseMessage(Encoding.ASCII.GetString(bytes, 0, bytes.Length));
                         foreach (var request in requests)
                         {
-                            var handler = eventTable.Select(node => node).Where(node => node.Key == request.Command).Select(node => node.Value).SingleOrDefault();
+                            var handler = eventTable.Where(node => node.Key == request.Command).Select(node => node.Value).SingleOrDefault();
                             if (handler != null)
                             {
                                 try
@@ -137,10 +137,10 @@ namespace Network
                     default: return requests;
                 }
                 string id = tokens[1];
-                string[] array = tokens.Skip(2).ToArray();
-                if (array.Length > 0)
+                string[] parameters = tokens.Skip(2).ToArray();
+                if (parameters.Length > 0)
                 {
-                    foreach (var parameter in array)
+                    foreach (var parameter in parameters)
                     {
                         var split = parameter.Split(new char[] { '=' }, 2);
                         if (split.Length == 1)

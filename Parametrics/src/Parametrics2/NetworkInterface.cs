@@ -59,13 +59,13 @@ namespace Parametrics2
         public void Apply(string newMask, string newIP, string newGateway, string newDns, string newAltDns)
         {
             //Send DNS-Update
-            var sender = new RAW_Protocols.DNS.Message { Opcode = RAW_Protocols.DNS.MessageOperation.Update, QR = true };
-            sender.AdditionalRecords.Add(new RAW_Protocols.DNS.TXTRecord
+            var message = new RAW_Protocols.DNS.Message { Opcode = RAW_Protocols.DNS.MessageOperation.Update, QR = true };
+            message.AdditionalRecords.Add(new RAW_Protocols.DNS.TXTRecord
             {
-                Name = (RAW_Protocols.DNS.DomainName)_canonicalName,
+                Name = _canonicalName,
                 Strings = { "ChangeIPSettingsRequest", "name=" + Name, newIP, newMask, newGateway, newDns, newAltDns }
             });
-            RAW_Protocols.MDNS.MDNSAddress.SendMessage(sender);
+            RAW_Protocols.MDNS.MDNSAddress.SendMessage(message);
         }
     }
 

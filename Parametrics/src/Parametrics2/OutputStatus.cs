@@ -41,14 +41,14 @@ namespace Parametrics2
         {
             if (obj == null)
                 return false;
-            DisplayResolution otherVideoSignalStatus = obj as DisplayResolution;
-            if (otherVideoSignalStatus == null)
+            DisplayResolution otherResolution = obj as DisplayResolution;
+            if (otherResolution == null)
                 return false;
             return
-                 otherVideoSignalStatus.Frequency == Frequency &&
-                 otherVideoSignalStatus.Width == Width &&
-                 otherVideoSignalStatus.Height == Height &&
-                 otherVideoSignalStatus.Interlaced == Interlaced;
+                 otherResolution.Frequency == Frequency &&
+                 otherResolution.Width == Width &&
+                 otherResolution.Height == Height &&
+                 otherResolution.Interlaced == Interlaced;
         }
 
         public override int GetHashCode()
@@ -88,12 +88,12 @@ namespace Parametrics2
         {
             if (obj == null)
                 return false;
-            HDBaseTLinkStatus otherVideoSignalStatus = obj as HDBaseTLinkStatus;
-            if (otherVideoSignalStatus == null)
+            HDBaseTLinkStatus otherLinkStatus = obj as HDBaseTLinkStatus;
+            if (otherLinkStatus == null)
                 return false;
             return
-                 otherVideoSignalStatus.Status == Status &&
-                 otherVideoSignalStatus.Detail == Detail;
+                 otherLinkStatus.Status == Status &&
+                 otherLinkStatus.Detail == Detail;
         }
 
         public override int GetHashCode()

@@ -31,14 +31,14 @@ namespace Parametrics2
 			WindowStartupLocation = WindowStartupLocation.CenterScreen;  // Optionnel, centre la fenêtre
 			_server = server_v2;
             this.DataContext = _server;
-            this.Loaded += MainWindow_Loaded;
+            this.Loaded += Window_Loaded;
 			this.KeyDown += Window_KeyDown;
 			this.KeyUp += Window_KeyUp;
 			this.Focusable = true;
 			this.Focus();
 		}
 
-		private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
 			try
 			{

@@ -87,9 +87,9 @@ namespace Parametrics2
             FieldInfo field = GetType().GetField("_" + property, BindingFlags.NonPublic | BindingFlags.Instance);
             if (field == null || GetType().GetProperty(property, BindingFlags.Public | BindingFlags.Instance) == null)
                 return;
-            var FeildType = field.FieldType;
+            var fieldType = field.FieldType;
 
-            if (FeildType == typeof(ObservableCollection<HDBaseTLinkStatus>))
+            if (fieldType == typeof(ObservableCollection<HDBaseTLinkStatus>))
             {
                 parsedValue = HDBaseTLinkStatus.ParseMultiple(value);
                 var HDBaseTStatusCollection = field.GetValue(this) as ObservableCollection<HDBaseTLinkStatus>;
@@ -100,7 +100,7 @@ namespace Parametrics2
                 }));
                 RaisePropertyChanged("HasHDBaseT");
             }
-            else if (FeildType == typeof(ObservableCollection<EDID>))
+            else if (fieldType == typeof(ObservableCollection<EDID>))
             {
                 parsedValue = EDID.ParseMultiple(value);
                 var EdidCollection = field.GetValue(this) as ObservableCollection<EDID>;
@@ -116,9 +116,9 @@ namespace Parametrics2
             }
             else
             {
-                if (FeildType == typeof(EDID))
+                if (fieldType == typeof(EDID))
                     parsedValue = EDID.Parse(value);
-                else if (FeildType == typeof(ObservableCollection<DisplayResolution>))
+                else if (fieldType == typeof(ObservableCollection<DisplayResolution>))
                 {
                     parsedValue = DisplayResolution.ParseMultiple(value);
                     var ResolutionCollection = field.GetValue(this) as ObservableCollection<DisplayResolution>;
@@ -132,7 +132,7 @@ namespace Parametrics2
                     }
                     return;
                 }
-                else if (FeildType == typeof(ObservableCollection<bool>))
+                else if (fieldType == typeof(ObservableCollection<bool>))
                 {
                     string[] valueArray = value.Split(new char[] { 'Z' }, StringSplitOptions.RemoveEmptyEntries);
                     bool[] parsedArray = new bool[valueArray.Count()];
@@ -153,10 +153,10 @@ namespace Parametrics2
                     }
                     return;
                 }
-                else if (FeildType.IsEnum)
-                    parsedValue = Enum.Parse(FeildType, value);
+                else if (fieldType.IsEnum)
+                    parsedValue = Enum.Parse(fieldType, value);
                 else
-                    parsedValue = Convert.ChangeType(value, FeildType);
+                    parsedValue = Convert.ChangeType(value, fieldType);
                 if (field.GetValue(this)?.Equals(parsedValue) != true)
                     dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -176,7 +176,7 @@ namespace Parametrics2
                 if (value == _Name)
                     return;
                 _Name = value;
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(Name), _Name), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(Name), _Name), NetworkProtocol.CLIENT_SEND_PORT);
                 RaisePropertyChanged(nameof(Name));
             }
         }
@@ -193,7 +193,7 @@ namespace Parametrics2
                     return;
                 _Fbwf = value;
                 RaisePropertyChanged(nameof(Fbwf));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, "FBWF", _Fbwf), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, "FBWF", _Fbwf), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public string Version
@@ -253,7 +253,7 @@ namespace Parametrics2
                     return;
                 _Mode = value;
                 RaisePropertyChanged(nameof(Mode));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(Mode), _Mode.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(Mode), _Mode.ToString()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public bool StartVNC
@@ -276,7 +276,7 @@ namespace Parametrics2
                     return;
                 _KeepWinIpConfig = value;
                 RaisePropertyChanged(nameof(KeepWinIpConfig));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(KeepWinIpConfig), _KeepWinIpConfig.ToString().ToUpper()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(KeepWinIpConfig), _KeepWinIpConfig.ToString().ToUpper()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public string XmlIp
@@ -288,7 +288,7 @@ namespace Parametrics2
                     return;
                 _XmlIp = value;
                 RaisePropertyChanged(nameof(XmlIp));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlIp), _XmlIp), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlIp), _XmlIp), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public string XmlMask
@@ -300,7 +300,7 @@ namespace Parametrics2
                     return;
                 _XmlMask = value;
                 RaisePropertyChanged(nameof(XmlMask));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlMask), _XmlMask), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlMask), _XmlMask), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public string XmlGateway
@@ -312,7 +312,7 @@ namespace Parametrics2
                     return;
                 _XmlGateway = value;
                 RaisePropertyChanged(nameof(XmlGateway));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlGateway), _XmlGateway), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlGateway), _XmlGateway), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public string XmlDns1
@@ -324,7 +324,7 @@ namespace Parametrics2
                     return;
                 _XmlDns1 = value;
                 RaisePropertyChanged(nameof(XmlDns1));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlDns1), _XmlDns1), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlDns1), _XmlDns1), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public string XmlDns2
@@ -336,7 +336,7 @@ namespace Parametrics2
                     return;
                 _XmlDns2 = value;
                 RaisePropertyChanged(nameof(XmlDns2));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlDns2), _XmlDns2), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlDns2), _XmlDns2), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public bool KeepWinDisplayConfig
@@ -349,7 +349,7 @@ namespace Parametrics2
                 _KeepWinDisplayConfig = value;
                 RaisePropertyChanged(nameof(KeepWinDisplayConfig));
                 RaisePropertyChanged(nameof(XmlManageDisplay));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(KeepWinDisplayConfig), _KeepWinDisplayConfig.ToString().ToUpper()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(KeepWinDisplayConfig), _KeepWinDisplayConfig.ToString().ToUpper()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public bool XmlManageDisplay
@@ -366,7 +366,7 @@ namespace Parametrics2
                     return;
                 _Outputs = value;
                 RaisePropertyChanged(nameof(Outputs));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(Outputs), _Outputs.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(Outputs), _Outputs.ToString()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
 
@@ -423,7 +423,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid = value;
                 RaisePropertyChanged(nameof(XmlEdid));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid), _XmlEdid?.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid), _XmlEdid?.ToString()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public EDID XmlEdid2
@@ -435,7 +435,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid2 = value;
                 RaisePropertyChanged(nameof(XmlEdid2));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid2), _XmlEdid2?.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid2), _XmlEdid2?.ToString()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public EDID XmlEdid3
@@ -447,7 +447,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid3 = value;
                 RaisePropertyChanged(nameof(XmlEdid3));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid3), _XmlEdid3?.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid3), _XmlEdid3?.ToString()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public EDID XmlEdid4
@@ -459,7 +459,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid4 = value;
                 RaisePropertyChanged(nameof(XmlEdid4));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid4), _XmlEdid4?.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid4), _XmlEdid4?.ToString()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public EDID XmlEdid5
@@ -471,7 +471,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid5 = value;
                 RaisePropertyChanged(nameof(XmlEdid5));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid5), _XmlEdid5?.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid5), _XmlEdid5?.ToString()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public EDID XmlEdid6
@@ -483,7 +483,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid6 = value;
                 RaisePropertyChanged(nameof(XmlEdid6));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid6), _XmlEdid6?.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid6), _XmlEdid6?.ToString()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public EDID XmlEdid7
@@ -495,7 +495,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid7 = value;
                 RaisePropertyChanged(nameof(XmlEdid7));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid7), _XmlEdid7?.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid7), _XmlEdid7?.ToString()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public EDID XmlEdid8
@@ -507,7 +507,7 @@ namespace Parametrics2
                     return;
                 _XmlEdid8 = value;
                 RaisePropertyChanged(nameof(XmlEdid8));
-                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid8), _XmlEdid8?.ToString()), 33343);
+                NetworkProtocol.Send(new Request(Request.CommandType.SET, Id, nameof(XmlEdid8), _XmlEdid8?.ToString()), NetworkProtocol.CLIENT_SEND_PORT);
             }
         }
         public ObservableCollection<EDID> EmulatedEdids

@@ -398,9 +398,9 @@ namespace Parametrics2
         }
         Application.Current.Dispatcher.Invoke(new Action(() => NetworkInterfaceList.Clear()));
         List<string> ips = new List<string>();
-        if (json.TryGetValue("Interfaces", out JToken iperface))
+        if (json.TryGetValue("Interfaces", out JToken interfaces))
         {
-          foreach (JToken ipSetting in iperface)
+          foreach (JToken ipSetting in interfaces)
           {
             var ni = new NetworkInterface(txtRecord.CanonicalName, ipSetting);
             Application.Current.Dispatcher.Invoke(new Action(() =>

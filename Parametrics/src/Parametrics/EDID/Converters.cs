@@ -11,16 +11,16 @@ namespace Parametrics.EDID {
             long parsedValueEndian = long.Parse(hex, NumberStyles.HexNumber);
             int parsedValue = Int32.Parse(hex, NumberStyles.HexNumber);
 
-            var tempString = BitConverter.GetBytes(parsedValueEndian);
-            Array.Resize(ref tempString, hex.Length / 2);
-            Array.Reverse(tempString);
-            Array.Resize(ref tempString, 8);
-            return BitConverter.ToInt32(tempString, 0);
+            var bytes = BitConverter.GetBytes(parsedValueEndian);
+            Array.Resize(ref bytes, hex.Length / 2);
+            Array.Reverse(bytes);
+            Array.Resize(ref bytes, 8);
+            return BitConverter.ToInt32(bytes, 0);
         }
         internal static BitArray StringToBitArray(string hex) {
             long parsedValueEndian = long.Parse(hex, NumberStyles.HexNumber);             
-            var tempString = BitConverter.GetBytes(parsedValueEndian);
-            return new BitArray(tempString);
+            var bytes = BitConverter.GetBytes(parsedValueEndian);
+            return new BitArray(bytes);
         }
         internal static byte[] StringToByteArray(string hex) {
             return Enumerable.Range(0, hex.Length)

@@ -329,7 +329,7 @@ namespace Parametrics2
 
         private void ConnectedEdids_Click(object sender, RoutedEventArgs e)
         {
-            NetworkProtocol.Send(new Request(Request.CommandType.SET, _server.Id, "ConnectedEdids", "None"), 33343);
+            NetworkProtocol.Send(new Request(Request.CommandType.SET, _server.Id, "ConnectedEdids", "None"), NetworkProtocol.CLIENT_SEND_PORT);
             ReadConnectedButton.IsEnabled = false;
             connectedEdidsTimer.Start();
         }

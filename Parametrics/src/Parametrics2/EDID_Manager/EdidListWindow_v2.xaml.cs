@@ -82,8 +82,8 @@ namespace Parametrics2
 			{
 				foreach (VideoOutput output in _server.VideoOutputsList)
 				{
-					bool found1 = false;
-					bool found2 = false;
+					bool foundEmulated = false;
+					bool foundConnected = false;
 					bool addEmu = false;
 					bool addCon = false;
 					Parametrics.EDID.EDID newEmu = null;
@@ -102,21 +102,21 @@ namespace Parametrics2
 					{
 						if (edid.EDID == output.EmulatedEdid)
 						{
-							found1 = true;
+							foundEmulated = true;
 							if (edid.EDID == output.EmulatedEdid) edid.IsEmulated = true;
 						}
 						if (edid.EDID == output.ConnectedEdid)
 						{
-							found2 = true;
+							foundConnected = true;
 							if (edid.EDID == output.ConnectedEdid) edid.IsConnected = true;
 						}
 					}
-					if (!found2 && newCon != null)
+					if (!foundConnected && newCon != null)
 					{
 						var con = new LocalEDID { EDID = newCon, IsConnected = addCon };
 						_EDIDList.Add(con);
 					}
-					if (!found1 && newEmu != null)
+					if (!foundEmulated && newEmu != null)
 					{
 						var emu = new LocalEDID { EDID = newEmu, IsEmulated = addEmu };
 						_EDIDList.Add(emu);
@@ -230,10 +230,10 @@ namespace Parametrics2
 		// Custom Filter function
 		private bool CustomFilter(object item)
 		{
-			LocalEDID args = (LocalEDID)item;
-			if (args.IsEmulated || args.IsConnected) return true;
+			LocalEDID listEdid = (LocalEDID)item;
+			if (listEdid.IsEmulated || listEdid.IsConnected) return true;
 
-			var edid = args.EDID;
+			var edid = listEdid.EDID;
 			bool enabled = true;
 			foreach (string s in _filters)
 			{

@@ -120,7 +120,7 @@ namespace Parametrics2
             CheckEdidsFreq();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Close_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }
@@ -136,7 +136,7 @@ namespace Parametrics2
         private void SaveClick(object sender, RoutedEventArgs e)
         {
             ApplyClick(sender, e);
-            NetworkProtocol.Send(new Request(Request.CommandType.START, _server.Id, "LOADER", "None"), 33343);
+            NetworkProtocol.Send(new Request(Request.CommandType.START, _server.Id, "LOADER", "None"), NetworkProtocol.CLIENT_SEND_PORT);
             lock (Server.Comms.ServersToBeRemoved) Server.Comms.ServersToBeRemoved.Add(_server);
             Server.Comms.TempRemovedServers.Add(_server);
             Close();
@@ -164,7 +164,7 @@ namespace Parametrics2
             }
         }
 
-        private void button_Click_1(object sender, RoutedEventArgs e)
+        private void EmulatedEdidButton_Click(object sender, RoutedEventArgs e)
         {
             int index = int.Parse((string)((Button)sender).Tag);
             EDID serverEdid = TempEdids[index];
@@ -259,7 +259,7 @@ namespace Parametrics2
         private void ApplyClick(object sender, RoutedEventArgs e)
         {
             NameTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-            comboBox.GetBindingExpression(Selector.SelectedValueProperty).UpdateSource();
+            ModeBox.GetBindingExpression(Selector.SelectedValueProperty).UpdateSource();
             ConfigChangeBox.GetBindingExpression(CheckBox.IsCheckedProperty).UpdateSource();
             XmlIpBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
             XmlMaskBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
@@ -526,12 +526,12 @@ namespace Parametrics2
         private void VncButton_Click(object sender, EventArgs e)
         {
             _server.StartVNC = true;
-            NetworkProtocol.Send(new Request(Request.CommandType.START, _server.Id, "VNC", "None"), 33343);
+            NetworkProtocol.Send(new Request(Request.CommandType.START, _server.Id, "VNC", "None"), NetworkProtocol.CLIENT_SEND_PORT);
         }
 
         private void RebootButton_Click(object sender, EventArgs e)
         {
-            NetworkProtocol.Send(new Request(Request.CommandType.START, _server.Id, "REBOOT", "None"), 33343);
+            NetworkProtocol.Send(new Request(Request.CommandType.START, _server.Id, "REBOOT", "None"), NetworkProtocol.CLIENT_SEND_PORT);
         }
 
         private void KeepDisplayBox_Unchecked(object sender, RoutedEventArgs e)
@@ -559,17 +559,17 @@ namespace Parametrics2
             WindowState = WindowState.Minimized;
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void Minimize_Click(object sender, RoutedEventArgs e)
         {
             WindowState = WindowState.Minimized;
         }
 
-        private void EmulatedEdidButton1_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        private void EmulatedEdidButton_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             _clickPoint = e.GetPosition(this);
         }
 
-        private void EmulatedEdidButton1_PreviewMouseMove(object sender, MouseEventArgs e)
+        private void EmulatedEdidButton_PreviewMouseMove(object sender, MouseEventArgs e)
         {
             if (!m_inMouseMove)
             {
@@ -642,9 +642,9 @@ namespace Parametrics2
             CheckEdidsFreq();
         }
 
-        private void EmulatedEdidButton1_MouseUp(object sender, MouseButtonEventArgs e)
+        private void EmulatedEdidButton_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            button_Click_1(sender, e);
+            EmulatedEdidButton_Click(sender, e);
         }
     }
 }

@@ -150,7 +150,7 @@ namespace Parametrics2
             }
         }
 
-        private void Button_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void EdidButton_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
 
             if (!(sender is Button btn && int.TryParse(btn.Tag?.ToString(), out int outputTag)))

@@ -18,7 +18,7 @@ namespace Parametrics2
     public class Communications : BaseViewModel
     {
         private Timer timer;
-        private Timer timer2;
+        private Timer removalTimer;
         private Dispatcher dispatcher;
 
         private NetworkProtocol _network;
@@ -97,7 +97,7 @@ namespace Parametrics2
 
             getClientIPAndMask();
 
-            network = new NetworkProtocol(33342);
+            network = new NetworkProtocol(NetworkProtocol.CLIENT_LISTEN_PORT);
             network.RegisterEvent(Request.CommandType.ANSWER, OnAnswerCommandReceived);
             network.RegisterEvent(Request.CommandType.START, OnStartCommandReceived);
             network.StartListening();
@@ -122,13 +122,13 @@ namespace Parametrics2
 
         public void send()
         {
-            NetworkProtocol.Send("GET", "ALL", "SerialNumber Version Model Date Name Mode IsWOInstalled Fbwf CpuUsage DiskUsage MaxBandwidth KeepWinIpConfig KeepWinDisplayConfig XmlIp XmlMask XmlGateway XmlDns1 XmlDns2 XmlEdid XmlEdid2 XmlEdid3 XmlEdid4 XmlEdid5 XmlEdid6 XmlEdid7 XmlEdid8 EmulatedEdids CurrentIp Outputs NumberOfConnectors ConnectedEdids CurrentGenLock CurrentGenLockFreq FanStatus TempStatus PSUStatus MemoryStatus MemoryUsage DiskStatus DisplayInfo HDBaseTStatus", 33343);
+            NetworkProtocol.Send("GET", "ALL", "SerialNumber Version Model Date Name Mode IsWOInstalled Fbwf CpuUsage DiskUsage MaxBandwidth KeepWinIpConfig KeepWinDisplayConfig XmlIp XmlMask XmlGateway XmlDns1 XmlDns2 XmlEdid XmlEdid2 XmlEdid3 XmlEdid4 XmlEdid5 XmlEdid6 XmlEdid7 XmlEdid8 EmulatedEdids CurrentIp Outputs NumberOfConnectors ConnectedEdids CurrentGenLock CurrentGenLockFreq FanStatus TempStatus PSUStatus MemoryStatus MemoryUsage DiskStatus DisplayInfo HDBaseTStatus", NetworkProtocol.CLIENT_SEND_PORT);
         }
 
         public void pollServers()
         {
             timer = new Timer(x => send(), null, 0, 1000);
-            timer2 = new Timer(x => RemoveServers(), null, 0, 1000);
+            removalTimer = new Timer(x => RemoveServers(), null, 0, 1000);
         }
 
         private void AddServer(object request)
@@ -233,11 +233,11 @@ namespace Parametrics2
 
                 server.StartVNC = false;
 
-                var host = Convert.ToString(server.CurrentIp) ?? string.Empty;
+                var host = server.CurrentIp ?? string.Empty;
                 if (host.IndexOfAny(new[] { '\r', '\n' }) >= 0) return;
 
-                var appDataFolder = System.IO.Path.GetTempPath();
-                var vncConfigFile = System.IO.Path.Combine(appDataFolder, "vnc.cfg");
+                var tempFolder = System.IO.Path.GetTempPath();
+                var vncConfigFile = System.IO.Path.Combine(tempFolder, "vnc.cfg");
 
                 var fileContent = "[Connection]\nPassword=VNC_PASSWORD_PLACEHOLDER\nHost=" + host + ":6969\n";
 
@@ -262,7 +262,7 @@ namespace Parametrics2
         }
         public void VncProcessExited(object sender, EventArgs e, string id)
         {
-            NetworkProtocol.Send(new Request(Request.CommandType.SET, id, "VNC", "None"), 33343);
+            NetworkProtocol.Send(new Request(Request.CommandType.SET, id, "VNC", "None"), NetworkProtocol.CLIENT_SEND_PORT);
         }
     }
 }

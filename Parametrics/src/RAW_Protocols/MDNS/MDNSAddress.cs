@@ -206,20 +206,20 @@ namespace RAW_Protocols.MDNS
         }
         #endregion // Dispose
         #region Parse
-        public static MDNSAddress Parse(string addresseString)
+        public static MDNSAddress Parse(string addressString)
         {
             List<Tuple<IPAddress, ushort?>> ipAddresses = new List<Tuple<IPAddress, ushort?>>();
-            //addresseString = Value.IPAddress+":Value.port service.domain ipaddress
-            string addressSrv, addressSd = addresseString;
+            //addressString = Value.IPAddress+":Value.port service.domain ipaddress
+            string addressSrv, addressSd = addressString;
             ushort port = 0;
             string ipAddressesString = "";
             //PTR part
-            int index = addresseString.LastIndexOf(".local");
-            index = addresseString.IndexOf(" ", Math.Max(index, 0));
+            int index = addressString.LastIndexOf(".local");
+            index = addressString.IndexOf(" ", Math.Max(index, 0));
             if (index > -1)
             {
-                ipAddressesString = addresseString.Substring(index + 1);
-                addressSd = addresseString.Substring(0, index);
+                ipAddressesString = addressString.Substring(index + 1);
+                addressSd = addressString.Substring(0, index);
             }
             foreach (var ipAddressString in ipAddressesString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -243,13 +243,13 @@ namespace RAW_Protocols.MDNS
             var addressSds = addressSd.Split(new char[] { '.' }, 2);
             addressSrv = addressSds[0];
 
-            var rnaddress = new MDNSAddress((DomainName)addressSds[1], DnsType.SRV);
+            var mdnsAddress = new MDNSAddress(addressSds[1], DnsType.SRV);
             if (!string.IsNullOrEmpty(addressSrv))
-                rnaddress.Value = addressSrv;
+                mdnsAddress.Value = addressSrv;
             if (port > 0)
-                rnaddress._port = port;
-            rnaddress._ipAddresses = ipAddresses;
-            return rnaddress;
+                mdnsAddress._port = port;
+            mdnsAddress._ipAddresses = ipAddresses;
+            return mdnsAddress;
         }
 
         #endregion // Parse
@@ -399,7 +399,7 @@ namespace RAW_Protocols.MDNS
             // Add new one
             foreach (var address in _multicastSenders.Keys)
             {
-                var recordAddress = AddressRecord.Create((DomainName)LocalDNSName!, address);
+                var recordAddress = AddressRecord.Create(LocalDNSName!, address);
                 if (!AuthorityRecords.Contains(recordAddress))
                     AuthorityRecords.Add(recordAddress);
             }

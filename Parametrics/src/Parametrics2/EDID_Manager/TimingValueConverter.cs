@@ -7,7 +7,7 @@ namespace Parametrics2
 // Takes a bit-wise combination of the Timing enum,
 // and returns whether the bit corresponding to the 
 // Timing enum parameter is true or false.
-	public class DepartmentValueConverter : IValueConverter
+	public class TimingValueConverter : IValueConverter
 	{
 		private EDID.Timing target;
 
