@@ -207,20 +207,7 @@ namespace Parametrics2
 		private void Screen_MouseWheel(object sender, MouseWheelEventArgs e)
 		{
 			if (stream == null || !stream.CanWrite) return;
-			string command = $"MOUSE WHEEL {e.Delta}";
-
-			byte[] data = System.Text.Encoding.UTF8.GetBytes(command);
-			byte[] size = BitConverter.GetBytes(data.Length);
-
-			try
-			{
-				stream.Write(size, 0, size.Length);
-				stream.Write(data, 0, data.Length);
-			}
-			catch (IOException)
-			{
-				StopSharing();
-			}
+			SendCommand($"MOUSE WHEEL {e.Delta}");
 		}
 		private void SendMouseCommand(string action, Point pos)
 		{
@@ -228,20 +215,7 @@ namespace Parametrics2
 			double xRatio = pos.X / ScreenImage.ActualWidth;
 			double yRatio = pos.Y / ScreenImage.ActualHeight;
 
-			string command = $"MOUSE {action} {xRatio.ToString(System.Globalization.CultureInfo.InvariantCulture)} {yRatio.ToString(System.Globalization.CultureInfo.InvariantCulture)}";
-
-			byte[] data = System.Text.Encoding.UTF8.GetBytes(command);
-			byte[] size = BitConverter.GetBytes(data.Length);
-
-			try
-			{
-				stream.Write(size, 0, size.Length);
-				stream.Write(data, 0, data.Length);
-			}
-			catch (IOException)
-			{
-				StopSharing();
-			}
+			SendCommand($"MOUSE {action} {xRatio.ToString(System.Globalization.CultureInfo.InvariantCulture)} {yRatio.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
 		}
 
 		private void Window_KeyDown(object sender, KeyEventArgs e)
@@ -258,7 +232,12 @@ namespace Parametrics2
 
 		private void SendKeyboardCommand(string action, Key key)
 		{
-			string command = $"KEY {action} {key}";
+			SendCommand($"KEY {action} {key}");
+		}
+
+		// Each command goes out as its length, then its UTF-8 bytes; a write that fails ends the session
+		private void SendCommand(string command)
+		{
 			byte[] data = System.Text.Encoding.UTF8.GetBytes(command);
 			byte[] size = BitConverter.GetBytes(data.Length);
 
