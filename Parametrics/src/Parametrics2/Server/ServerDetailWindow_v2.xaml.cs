@@ -64,12 +64,6 @@ namespace Parametrics2
                 this.DragMove();
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
-        {
-            this.WindowState = WindowState.Minimized;
-        }
-
-
         private void Close_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
